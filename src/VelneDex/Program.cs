@@ -43,8 +43,7 @@ namespace VelneDex
         static string StringToUri(String text)
         {
             text = Regex.Replace(text, "[\\.\\/,:;\t\r\n\"'\\?]", "");   // Remove dots, commas, semi-colons, quotes, question marks.
-            String result = text.Replace(" ", "_");                     // Convert spaces to underscores.
-            return result;
+            return text.Replace(" ", "_");                              // Convert spaces to underscores.
         }
 
         static bool UploadLicenseLog(String targetName)
