@@ -17,7 +17,7 @@ namespace VelneDex
         /// </summary>
         static string GetCompanyName()
         {
-            // First, look in the GARVANEX Licensing orgnaization.
+            // First, look in the GARVANEX Licensing organization.
             String organization = (String)Registry.GetValue("HKEY_CURRENT_USER\\Software\\GARVANEX\\Licensing\\Contact", "Company", "");
             if (organization == null || organization == "")
             {
